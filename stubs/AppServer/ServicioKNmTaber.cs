@@ -27,9 +27,12 @@ namespace KNmTaberBD.AppServer
             this.proveedores = proveedores;
         }
 
-        void Validar()
+        /// <summary>
+        /// A session has no login until ProgramLogin succeeds; every other operation before that is refused.
+        /// </summary>
+        public void Validar(string operacion)
         {
-            if (usuario == null)
+            if (usuario == null && operacion != nameof(ProgramLogin))
             {
                 throw new InvalidOperationException("No hay una sesión iniciada: llame primero a ProgramLogin");
             }
@@ -37,7 +40,6 @@ namespace KNmTaberBD.AppServer
 
         Proveedor Buscar(string nombre, bool crear)
         {
-            Validar();
             lock (proveedores)
             {
                 Proveedor proveedor;
@@ -75,46 +77,39 @@ namespace KNmTaberBD.AppServer
 
         public int Generic(object[] pDataIN, out object[] pDataOUT)
         {
-            Validar();
             pDataOUT = pDataIN;
             return pDataIN.Length;
         }
 
         public DateTime BuscarFechaServidor()
         {
-            Validar();
             return DateTime.Now;
         }
 
         public void ActualizarSalidas(string pStCodProg)
         {
-            Validar();
             programa = pStCodProg;
             MostrarSesion();
         }
 
         public void BuscarPathProgramaArreglo(object[] pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object[] pDataOUT)
         {
-            Validar();
             pDataOUT = pArrPrograma.Select(p => (object)("/programas/" + p + "?" + pStParams)).ToArray();
         }
 
         public int GenerarRMT(object[] pDataIN)
         {
-            Validar();
             return pDataIN.Length;
         }
 
         public void AsignaEmpresa(object[] pDataIN)
         {
-            Validar();
             empresa = pDataIN[0];
             MostrarSesion();
         }
 
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            Validar();
             if (string.IsNullOrEmpty(pDataIN[0] as string))
             {
                 pDataOUT = new object[0];
@@ -154,19 +149,16 @@ namespace KNmTaberBD.AppServer
 
         public object AS_DataRequest(string ProviderName, object[] Data)
         {
-            Validar();
             return Data;
         }
 
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
-            Validar();
             return Row;
         }
 
         public object AS_GetProviderNames()
         {
-            Validar();
             lock (proveedores)
             {
                 return string.Join(",", proveedores.Keys);

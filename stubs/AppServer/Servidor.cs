@@ -157,13 +157,15 @@ namespace KNmTaberBD.AppServer
             Message respuesta;
             try
             {
+                servicio.Validar(metodo.Name);
                 object resultado = metodo.Invoke(servicio, valores);
                 respuesta = Message.CreateMessage(peticion.Version, metodo.GetCustomAttribute<OperationContractAttribute>().ReplyAction, new Cuerpo(metodo, resultado, valores));
             }
-            catch (TargetInvocationException ex)
+            catch (Exception ex)
             {
-                Console.WriteLine("Falla: " + ex.InnerException.Message);
-                respuesta = Message.CreateMessage(peticion.Version, new FaultCode("Sender"), ex.InnerException.Message, "http://www.w3.org/2005/08/addressing/soap/fault");
+                string texto = ex is TargetInvocationException ? ex.InnerException.Message : ex.Message;
+                Console.WriteLine("Falla: " + texto);
+                respuesta = Message.CreateMessage(peticion.Version, new FaultCode("Sender"), texto, "http://www.w3.org/2005/08/addressing/soap/fault");
             }
             respuesta.Headers.RelatesTo = peticion.Headers.MessageId;
             return respuesta;
