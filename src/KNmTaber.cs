@@ -60,12 +60,16 @@ namespace KNmTaberBD
 
         /// <summary>
         /// Stores the arguments before building the channel so a later InicializaServer reuses
-        /// them. Calling this again replaces com without closing the earlier channel.
+        /// them. Calling this again aborts the earlier channel before replacing com.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<ServiceReference.IKNmTaberWCF>(valueA, valueB).Channel;
 
         }
