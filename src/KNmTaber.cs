@@ -50,8 +50,8 @@ namespace KNmTaberBD
         void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            // If no login has run yet, g_data_in is null and the cast inside ProgramLogin fails,
-            // which surfaces as a COMException.
+            // If no login has run yet, g_data_in is null, so the login is sent with a null array
+            // and the server's answer decides.
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -170,8 +170,7 @@ namespace KNmTaberBD
             }
             else
             {
-                // A scalar argument is sent as a single-element array. For example, 5 becomes { 5
-                // }.
+                // A scalar argument is sent as a single-element array. For example, 5 becomes { 5 }.
                 o = new object[1];
                 o[0] = Params;
             }
