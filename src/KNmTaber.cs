@@ -26,7 +26,6 @@ namespace KNmTaberBD
         /// </summary>
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
                 
-        #region IDispose Members
         /// <summary>
         /// Last login input, kept so InicializaServer can log in again after the channel is
         /// rebuilt.
@@ -97,8 +96,6 @@ namespace KNmTaberBD
                 }
             }
         }    
-
-        #endregion
 
         #endregion
 
